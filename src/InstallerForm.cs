@@ -59,7 +59,9 @@ namespace GagaLift {
             }
         }
         Label LabelFor(string text, float size, Color color, bool bold) {
-            return new Label { Text = text, AutoSize = true, MaximumSize = new Size(550, 0), ForeColor = color, BackColor = Color.Transparent, Font = new Font("Segoe UI", size, bold ? FontStyle.Bold : FontStyle.Regular), Margin = new Padding(0, 0, 0, 15), Dock = DockStyle.Top };
+            var label = new Label { Text = text, AutoSize = true, MaximumSize = new Size(550, 0), ForeColor = color, BackColor = Color.Transparent, Font = new Font("Segoe UI", size, bold ? FontStyle.Bold : FontStyle.Regular), Margin = new Padding(0, 0, 0, 15), Dock = DockStyle.Top };
+            // A control never disposes the font it is given, and Render makes new labels each time.
+            label.Disposed += delegate { label.Font.Dispose(); }; return label;
         }
         Button ButtonFor(string text, bool primary, EventHandler action) {
             var button = new Button { Text = text, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, MinimumSize = new Size(112, 38), Padding = new Padding(12, 4, 12, 4), FlatStyle = FlatStyle.Flat, BackColor = primary ? accent : Color.FromArgb(42, 48, 37), ForeColor = primary ? Color.FromArgb(32, 39, 24) : ink, Margin = new Padding(8, 0, 0, 0), AccessibleName = text };

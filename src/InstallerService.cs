@@ -26,7 +26,8 @@ namespace GagaLift {
         public bool Preflight() { return Directory.Exists(home); }
 
         public InstallResult Install(Action<string> progress) {
-            string target = Path.Combine(home, "gaga-lift"), config = Path.Combine(home, "config.toml"), entry = Table + "\npath = '" + target + "'\n";
+            // A multi-line literal string, as a plain one can't hold the apostrophe of a profile folder such as O'Brien.
+            string target = Path.Combine(home, "gaga-lift"), config = Path.Combine(home, "config.toml"), entry = Table + "\npath = '''" + target + "'''\n";
             // The earlier folder waits beside the target, on the same volume, under a name no earlier run used.
             string aside = target + "-" + Path.GetFileName(staging), code = "PACKAGE_INVALID", before = null;
             bool moved = false, placed = false, registered = false;

@@ -11,7 +11,8 @@ using Xunit;
 
 namespace GagaLift {
     public sealed class InstallerFormTests : IDisposable {
-        readonly string home = Path.Combine(Path.GetTempPath(), "codex-" + Guid.NewGuid().ToString("N"));
+        // The apostrophe stands for a profile folder such as O'Brien.
+        readonly string home = Path.Combine(Path.GetTempPath(), "codex's-" + Guid.NewGuid().ToString("N"));
 
         // The form's awaits come back through this context, as they do under Application.Run.
         public InstallerFormTests() { Environment.SetEnvironmentVariable("CODEX_HOME", home); SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext()); }
@@ -50,7 +51,7 @@ namespace GagaLift {
             Wait(form, "Install Gaga Lift"); ((Button)Wait(form, "Install")).PerformClick();
             Wait(form, "Gaga Lift is installed"); form.Close();
             Assert.Equal("0.20.35", File.ReadAllText(Path.Combine(home, "gaga-lift", "VERSION")).Trim());
-            Assert.Contains("[plugins.\"gaga-lift\"]\npath = '" + Path.Combine(home, "gaga-lift") + "'", File.ReadAllText(Path.Combine(home, "config.toml")));
+            Assert.Contains("[plugins.\"gaga-lift\"]\npath = '''" + Path.Combine(home, "gaga-lift") + "'''", File.ReadAllText(Path.Combine(home, "config.toml")));
         }
     }
 }
