@@ -19,10 +19,10 @@ namespace GagaLift {
         /// </summary>
         string state = "loading", stage, failure = "INSTALL_FAILED", recovery;
         bool details;
-        string fixture;
+        string preview;
 
         public InstallerForm(string preview) {
-            fixture = preview; strings = new InstallerCopy(CultureInfo.CurrentUICulture.Name);
+            this.preview = preview; strings = new InstallerCopy(CultureInfo.CurrentUICulture.Name);
             Text = strings.Text("window.title"); BackColor = background; ForeColor = ink;
             Font = new Font("Segoe UI", 10F); AutoScaleDimensions = new SizeF(96, 96);
             AutoScaleMode = AutoScaleMode.Dpi;
@@ -32,7 +32,7 @@ namespace GagaLift {
             // When a preview state is passed in, the service is never created. Prepare and Install
             // also return early, so the screen only shows fixed content.
             Shown += async (s, e) => {
-                if (fixture != null) { state = fixture; stage = "checking"; recovery = "restored"; Render(); return; } await Prepare();
+                if (preview != null) { state = preview; stage = "checking"; recovery = "restored"; Render(); return; } await Prepare();
             };
             // Closing is refused while an operation is running, so the user cannot close the
             // window halfway through a check or install.
@@ -159,7 +159,7 @@ namespace GagaLift {
         }
 
         async Task Prepare() {
-            if (fixture != null) return;
+            if (preview != null) return;
             busy = true; state = "loading"; Render();
             try {
                 // Each check or retry starts from a fresh service, and the previous one is
@@ -183,7 +183,7 @@ namespace GagaLift {
         }
 
         async Task Install() {
-            if (fixture != null) return;
+            if (preview != null) return;
             busy = true; state = "progress"; stage = null; Render();
             // The progress callback runs on the worker thread, so each stage change is posted to
             // the UI thread with BeginInvoke. Being asynchronous, it lets the install continue
