@@ -166,11 +166,11 @@ namespace GagaLift {
                 // disposed first so that two are never alive at once.
                 if (service != null) service.Dispose(); service = new InstallerService();
                 await Task.Run(service.Prepare);
-                bool needsInstall = await Task.Run(delegate { return service.Preflight(); });
+                bool codexFound = await Task.Run(delegate { return service.Preflight(); });
                 // If preflight returns false, the state is "missing". If it returns true and no
                 // version is installed, the state is "ready". Any installed version leads to
                 // "update", which Render shows as a reinstall when the versions match.
-                state = !needsInstall ? "missing" : service.InstalledVersion == null ? "ready" : "update";
+                state = !codexFound ? "missing" : service.InstalledVersion == null ? "ready" : "update";
             } catch (Exception error) {
                 state = "error";
                 // Only an InvalidOperationException whose message is exactly NEWER_VERSION keeps
